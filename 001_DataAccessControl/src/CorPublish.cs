@@ -26,6 +26,11 @@ public interface ICorPublishEnum
 	uint GetCount();
 }
 
+[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+public interface ICorPublishProcess
+{
+}
+
 [Guid("A37FBD41-5A69-11d3-8F84-00A0C9B4D50C")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 public interface ICorPublishProcessEnum

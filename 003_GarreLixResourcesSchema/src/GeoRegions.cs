@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
 using System.Windows.Forms;
-using NameSpaceResources;
 using System.Drawing;
 using System.Text.RegularExpressions;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Text;
 using System.Windows.Forms;
-using NameSpaceResources;
 using System.Drawing;
 using System.IO;
 using System.ComponentModel;
@@ -40,9 +39,8 @@ namespace GarreLix.Resources.Schema
 
         private void OnClosing(object sender, CancelEventArgs e)
         {
-            // Only the file name after the last backslash is checked, so the accepted list is
-            // compared by bare name.
-            string name = this.FileDlgFileName.Substring(this.FileDlgFileName.LastIndexOf('\\') + 1);
+            // Only the file name is checked, so the accepted list is compared by bare name.
+            string name = Path.GetFileName(this.FileDlgFileName);
             // alist is filled by ListFiles at Load; it must be set before the dialog can close.
             if (!alist.Contains(name))
             {
@@ -77,9 +75,8 @@ namespace GarreLix.Resources.Schema
         private void OnSelectFile(object sender, EventArgs e)
         {
             if(FileList.SelectedItems.Count==0) return;
-            // The full path is rebuilt so it matches the keys in types; TrimEnd prevents a doubled
-            // backslash.
-            this.MSDialog.FileName = this.currDir.TrimEnd('\\') + "\\" + FileList.SelectedItems[0].Text;
+            // The full path is rebuilt so it matches the keys in types.
+            this.MSDialog.FileName = Path.Combine(this.currDir, FileList.SelectedItems[0].Text);
             this._selectedFile = this.MSDialog.FileName;
             this.StorageType = this.types[_selectedFile];
         }
@@ -135,7 +132,7 @@ namespace GarreLix.Resources.Schema
                             string resstore = xr.GetAttribute("res-store");
                             if (resstore != null && this.DBName == resstore)
                             {
-                                string name = f.Substring(f.LastIndexOf('\\') + 1);
+                                string name = Path.GetFileName(f);
                                 sl.Add(name);
                                 // Dictionary.Add would throw on a duplicate path;
                                 // Directory.GetFiles returns each path once.
@@ -146,7 +143,7 @@ namespace GarreLix.Resources.Schema
                                 string domain = xr.GetAttribute("domain");
                                 if (domain != null && this.DBName == domain)
                                 {
-                                    string name = f.Substring(f.LastIndexOf('\\') + 1);
+                                    string name = Path.GetFileName(f);
                                     sl.Add(name);
                                     this.types.Add(f, st);
                                 }

@@ -91,10 +91,10 @@ namespace GarreLix.Assemblies
 
                         //save into dictionary
                         String ns = file.Substring(basedir.Length);
-                        // The key is the path relative to basedir with the leading backslash and
+                        // The key is the path relative to basedir with the leading separator and
                         // the extension removed, e.g. basedir C:\lib and file C:\lib\sub\A.dll
                         // give key sub\A.
-                        ns = ns.TrimStart(new Char[] { '\\' });
+                        ns = ns.TrimStart(new Char[] { '\\', Path.DirectorySeparatorChar });
                         int p = ns.LastIndexOf('.');
                         ns = ns.Substring(0, p);
                         List<TypeInfomation> list;

@@ -1,6 +1,5 @@
 using System.Web;
 using System.Web.Services;
-using GarreLix.Code.KeyStore;
 using GarreLix.Interfaces;
 using System.Xml;
 using System.Xml.XPath;

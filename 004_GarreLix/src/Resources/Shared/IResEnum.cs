@@ -59,7 +59,11 @@ namespace GarreLix.Resources.Shared
 		/// <summary>
 		/// Query style iterator that applies to limited subset of resource keys
 		/// </summary>
-		Query
+		Query,
+		/// <summary>
+		/// Schema view whose items are typed by the namespace of the schema
+		/// </summary>
+		SubTypedNamespace
 	};
 	/// <summary>
 	/// Join types of combining two iterators together

@@ -5,7 +5,7 @@ namespace GarreLix.Resources.Shared{
 	/// <summary>
 	/// UniRes translation support option
 	/// </summary>
-	public struct TranslatorInfo
+	public partial class TranslatorInfo
 	{
 		/// <summary>
 		/// Gets sets the source culture

@@ -50,7 +50,7 @@ namespace GarreLix.Resources.Shared
 	#endregion
 
 	[Serializable] 
-	public class TranslatorInfo
+	public partial class TranslatorInfo
 	{
 		private string _name = "";
 		private TranslationServices _id = TranslationServices.Unknown;

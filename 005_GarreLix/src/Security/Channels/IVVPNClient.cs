@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Collections;
 using GarreLix.Security.DataAccessControl;
 using GarreLix.Security.WebAuthentication;
-using GarreLix.Security.MessageClient;
 using GarreLix.VVPNServices;
 using GarreLix.VVPNServices.Events;
 

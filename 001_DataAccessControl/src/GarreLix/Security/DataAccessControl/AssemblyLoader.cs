@@ -14,12 +14,9 @@ using System.Text.RegularExpressions;
 using System.Xml;
 
 using GarreLix.Bootstrap;
-using AuthenticationResult = GarreLix.Security.Authentication.AuthenticationResult;
 
 using GarreLix.Security.Channels;
-using GarreLix.Security.Encryption;
 
-using ES = GarreLix.VectorizedStreamEncryptorService;
 
 namespace GarreLix.Security.DataAccessControl
 {
