@@ -15,10 +15,10 @@ namespace GarreLix.Resources.Schema
     public class SiteDocuments:ResSchemaXmlStatic
     {
         /// <summary>
-        /// The directory is relative, so it depends on the current working directory. SchemaFileDlg
-        /// uses the application base directory instead.
+        /// Strings load from the "Resources" folder under the application base directory, as in
+        /// SchemaFileDlg.
         /// </summary>
-        System.Resources.ResourceManager StringRes = System.Resources.ResourceManager.CreateFileBasedResourceManager("GarreLix.Resources.Schema", "Resources", null);
+        System.Resources.ResourceManager StringRes = System.Resources.ResourceManager.CreateFileBasedResourceManager("GarreLix.Resources.Schema", System.AppDomain.CurrentDomain.BaseDirectory + @"\Resources", null);
         
         public SiteDocuments()
         {
