@@ -291,6 +291,15 @@ namespace GarreLix.Tests
 			// 0 and 1 shift by 42; NUL, '=', CR, LF and the extra 26 are escaped with '=' and shift by 64 more.
 			Assert.AreEqual(new byte[] { 42, 43, 61, 64, 61, 125, 61, 77, 61, 74, 61, 90, 36 }, output.ToArray());
 			Assert.AreEqual(new CRC32().ComputeHash(source), encoder.CRCHash);
+
+			// Written a byte at a time, an escaped byte may end a line.
+			encoder = new YEncEncoder(4, new byte[] { 26 }, false);
+			output = new MemoryStream();
+			stream = new CryptoStream(output, encoder, CryptoStreamMode.Write);
+			foreach (byte b in source) stream.WriteByte(b);
+			stream.FlushFinalBlock();
+			Assert.AreEqual("*+=@\r\n=}=M\r\n=J=Z\r\n$", Encoding.ASCII.GetString(output.ToArray()));
+			Assert.AreEqual(new CRC32().ComputeHash(source), encoder.CRCHash);
 			Assert.AreEqual(new byte[] { 0xcb, 0xf4, 0x39, 0x26 }, new CRC32().ComputeHash(Encoding.ASCII.GetBytes("123456789")));
 		}
 

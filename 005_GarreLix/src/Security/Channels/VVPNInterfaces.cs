@@ -1017,7 +1017,8 @@ namespace GarreLix.Message.Encoders
         {
             get
             {
-                return 3;
+                // An escaped byte that ends a line writes four bytes: '=', the byte, CR and LF.
+                return 4;
             }
         }
     }
