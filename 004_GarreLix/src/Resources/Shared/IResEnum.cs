@@ -61,7 +61,7 @@ namespace GarreLix.Resources.Shared
 		/// </summary>
 		Query,
 		/// <summary>
-		/// Schema view whose items are typed by the namespace of the schema
+		/// Schema browser view of a schema file, as ResSchemaBase reports it
 		/// </summary>
 		SubTypedNamespace
 	};
