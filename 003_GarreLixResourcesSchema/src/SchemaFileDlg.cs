@@ -150,6 +150,10 @@ namespace GarreLix.Resources.Schema
                             }
                         }
                     }
+                    catch (XmlException)
+                    {
+                        // An empty or not well-formed file is left out of the list.
+                    }
                     finally
                     {
                         if (fs != null)

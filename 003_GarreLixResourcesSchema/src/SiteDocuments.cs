@@ -202,10 +202,10 @@ namespace GarreLix.Resources.Schema
                     string ns = node.Attributes["value"].Value;
                     Match m = MappedString.Match(ns);
                     if (m.Success) ns = ns.Substring(m.Value.Length);
-                    // The date is parsed with the current culture and shown in RFC1123 form, for
-                    // example "Tue, 01 Jan 2013 00:00:00 GMT". Unparsable text throws
-                    // FormatException.
-                    name = name + " (" + DateTime.Parse(ns).ToString("r") + ")";
+                    // The date is parsed with the current culture, a time with an offset is turned
+                    // into UTC, and it is shown in RFC1123 form, for example
+                    // "Tue, 01 Jan 2013 00:00:00 GMT". Unparsable text throws FormatException.
+                    name = name + " (" + DateTime.Parse(ns, null, System.Globalization.DateTimeStyles.AdjustToUniversal).ToString("r") + ")";
                     break;
                 case "author":
                     string ns1 = node.Attributes["name"].Value;

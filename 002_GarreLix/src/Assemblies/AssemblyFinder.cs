@@ -111,16 +111,25 @@ namespace GarreLix.Assemblies
                         info.TypeName = type.FullName;
 
                         //get short description and detail description
-                        object o = type.Assembly.CreateInstance(type.FullName);
-                        PropertyInfo pi = type.GetProperty("ShortName");
-                        if (pi != null)
+                        // A class that cannot be created (abstract, or with no parameterless
+                        // constructor), or whose ShortName or Description throws, is listed
+                        // without what could not be read.
+                        object o = null;
+                        try
                         {
-                            info.ShortDescr = pi.GetValue(o, null) as String;
-                            // Description is only read when ShortName exists; a class with
-                            // ShortName but no Description throws, which also abandons the
-                            // remaining types of that assembly.
-                            pi = type.GetProperty("Description");
-                            info.LongDescr = pi.GetValue(o, null) as String;
+                            o = type.Assembly.CreateInstance(type.FullName);
+                            PropertyInfo pi = type.GetProperty("ShortName");
+                            if (pi != null)
+                            {
+                                info.ShortDescr = pi.GetValue(o, null) as String;
+                                // Description is only read when ShortName exists; a class with
+                                // ShortName but no Description throws here.
+                                pi = type.GetProperty("Description");
+                                info.LongDescr = pi.GetValue(o, null) as String;
+                            }
+                        }
+                        catch
+                        {
                         }
 
                         list.Add(info);
@@ -193,9 +202,12 @@ namespace GarreLix.Assemblies
                     //Characteristics
                     //
                     //Before locating the IMAGE_DATA_DIRECTORY array, the first 96 bytes
-                    //of the IMAGE_OPTIONAL_HEADER need to be skipped
+                    //of the IMAGE_OPTIONAL_HEADER need to be skipped; the 64-bit header,
+                    //whose Magic is 0x20b, has 112 of them
                     UInt16 PositionOfIDD = Convert.ToUInt16(
                     Convert.ToUInt16(strmFromFile.Position) + 96);
+                    if (brSteamOfBytes.ReadUInt16() == 0x20b)
+                        PositionOfIDD += 16;
                     //
                     //Setting the Position of the stream to this calculated value
                     strmFromFile.Position = PositionOfIDD;
