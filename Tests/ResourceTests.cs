@@ -106,7 +106,7 @@ namespace GarreLix.Tests
 		[TestCase(ResSetJoinType.Inner, "1,3,4", "4,3", 3, "3,4")]
 		[TestCase(ResSetJoinType.Left, "1,2,3,4", "4,3,2,1", 4, "1,2,3,4")]
 		[TestCase(ResSetJoinType.Right, "1,3,4,4,5,6", "4,3,5,4,3", 6, "3,4,5,6")]
-		[TestCase(ResSetJoinType.Outer, "1,2,3,4,4,5,6", "4,3,2,1,5,4,3", 7, "1,2,3,4,5,6")]
+		[TestCase(ResSetJoinType.Outer, "1,2,3,4,3,4,5,6", "4,3,2,1,6,5,4,3", 8, "1,2,3,4,5,6")]
 		[TestCase(ResSetJoinType.ExceptFor, "1,2", "4,2,1", 2, "1,2")]
 		public void JoinedSetsStepCountAndMatchByTheJoinType(ResSetJoinType join, string forward, string backward, long count, string members)
 		{
@@ -265,6 +265,10 @@ namespace GarreLix.Tests
 			Assert.IsTrue(item.IsModified(out result));
 			Assert.AreSame(item, result);
 
+			ResOptBinItem copy = (ResOptBinItem)changed.MetaClone();
+			copy.SetData(changed);
+			Assert.AreEqual(new byte[] { 9 }, copy.RawData);
+
 			item.Seed = true;
 			item.Contenders = new ResOptBinItem[] { changed };
 			Assert.AreEqual(0, item.Contenders.Length);
@@ -320,6 +324,8 @@ namespace GarreLix.Tests
 			Assert.AreEqual("a,b", Sorted(cultures, delegate(ACulture c) { return c.DispName; }));
 			cultures[0].LastSelected = new DateTime(2019, 1, 1);
 			Assert.AreEqual("b,a", Sorted(cultures, delegate(ACulture c) { return c.DispName; }));
+			cultures[0].LastSelected = cultures[1].LastSelected;
+			Assert.AreEqual("a,b", Sorted(cultures, delegate(ACulture c) { return c.DispName; }));
 
 			List<MessageTopic> topics = new List<MessageTopic>();
 			foreach (string s in new string[] { "off:1:1:0:0", "b:1:1:0:0", "a:1:1:0:0", "sel:1:1:0:1", "leaf5:2:5:0:0", "deep:3:2:9:0", "shallow:4:2:1:0" })

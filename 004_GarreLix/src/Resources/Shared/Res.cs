@@ -180,13 +180,13 @@ namespace GarreLix.Code.Globalization
 		}
 
 		/// <summary>
-		/// When neither culture was ever selected (zero ticks), the order is by display name.
-		/// Otherwise the more recently selected culture sorts first.
+		/// When both cultures were selected at the same time, or neither ever was (zero ticks), the
+		/// order is by display name. Otherwise the more recently selected culture sorts first.
 		/// </summary>
 		public int CompareTo(Object obj)
 		{
 			ACulture lang = (ACulture)obj;
-			if(LastSelected.Ticks == 0 && lang.LastSelected.Ticks == 0)
+			if(LastSelected == lang.LastSelected)
 			{
 				return String.Compare(this.DispName, lang.DispName);
 			}
@@ -231,7 +231,8 @@ namespace GarreLix.Code.Globalization
 				int dotPos2 = folder.LastIndexOf('.');
 				if(dotPos2 > 0 && dotPos < dotPos2)
 				{
-					folder = folder.Substring(0, dotPos);
+					// A bare file name with no backslash leaves an empty folder.
+					folder = folder.Substring(0, Math.Max(dotPos, 0));
 				}
 			}
 		}
@@ -1070,7 +1071,7 @@ namespace GarreLix.Resources.Shared
 		//-----------------------------------------------
 		public override void SetData(ResItemBase itm)
 		{
-			this._data = (itm as ResBinItemBase).RawData;
+			this._data = itm is ResOptBinItem ? (itm as ResOptBinItem).RawData : (itm as ResBinItemBase).RawData;
 		}
 	}
 
@@ -1417,6 +1418,9 @@ namespace GarreLix.Resources.Shared
 
 		protected IResEnum nextIter;
 		protected ResSetJoinType joinType;
+		// Set when GetFirst or GetLast returned this set's own item and left the joined set's
+		// cursor on an item not returned yet.
+		private bool nextUnread;
 
 		public virtual ResItemIndex Current
 		{
@@ -1458,7 +1462,8 @@ namespace GarreLix.Resources.Shared
 
 		/// <summary>
 		/// Both cursors are always reset. The local first item wins, and the joined set's first
-		/// item is returned only when this set is empty.
+		/// item is returned only when this set is empty; else an Outer join returns it once this
+		/// set is used up.
 		/// </summary>
 		public ResItemIndex GetFirst()
 		{			
@@ -1470,6 +1475,7 @@ namespace GarreLix.Resources.Shared
 			{
 				ResItemIndex resid=null;
 				resid = LocalGetFirst();
+				nextUnread = resid != null;
 				if(resid == null)
 				{
 					resid = nextIter.GetFirst();
@@ -1495,6 +1501,7 @@ namespace GarreLix.Resources.Shared
 			{
 				ResItemIndex resid=null;
 				resid = LocalGetLast();
+				nextUnread = resid != null;
 				if(resid == null)
 				{
 					resid = nextIter.GetLast();
@@ -1521,6 +1528,7 @@ namespace GarreLix.Resources.Shared
 			}
 			else
 			{
+				nextUnread = false;
 				switch(joinType)
 				{
 					case ResSetJoinType.Inner:
@@ -1668,7 +1676,13 @@ namespace GarreLix.Resources.Shared
 				case ResSetJoinType.Outer:
 				{
 					this.LocalNextItem(out resid);
-					if(resid == null)
+					if(resid == null && nextUnread)
+					{
+						// The joined set's first item, where GetFirst left its cursor.
+						nextUnread = false;
+						resid = nextIter.GetFirst();
+					}
+					else if(resid == null)
 					{
 						nextIter.NextItem(out resid);
 					}
@@ -1739,7 +1753,13 @@ namespace GarreLix.Resources.Shared
 				case ResSetJoinType.Outer:
 				{
 					this.LocalPrevItem(out resid);
-					if(resid == null)
+					if(resid == null && nextUnread)
+					{
+						// The joined set's last item, where GetLast left its cursor.
+						nextUnread = false;
+						resid = nextIter.GetLast();
+					}
+					else if(resid == null)
 					{
 						nextIter.PrevItem(out resid);
 					}
