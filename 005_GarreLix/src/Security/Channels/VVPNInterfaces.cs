@@ -150,7 +150,7 @@ namespace GarreLix.Security.Channels
             // that earlier steps of this loop already changed.
             for (int i = 0; i < bHash.Length; i++)
                 bHash[i] ^= bHash[bHash.Length - 1 - i];
-            // Only the first 8 bytes of the folded digest feed the seed.
+            // The first 8 bytes of the folded digest are read, and the int seed keeps the low 4.
             tick = GetBufferLong(bHash, 0, 8);
             Random rnd = new Random((int)tick);
             return rnd.Next(min, max);
@@ -177,10 +177,10 @@ namespace GarreLix.Security.Channels
         /// </summary>
         private static long GetBufferLong(byte[] buf, int start, int size)
         {
-            int val = 0;
+            long val = 0;
             for (int j = 0, i = start; j < 8 && j + start < size; j++)
             {
-                int nv = buf[start + j];
+                long nv = buf[start + j];
                 val += nv << (j * 8);
             }
             return (long)val;

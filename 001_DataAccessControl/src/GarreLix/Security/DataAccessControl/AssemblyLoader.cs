@@ -244,8 +244,9 @@ namespace GarreLix.Security.DataAccessControl
         /// </summary>
         public void ItemResponseDispatcher(object sender, int index, string state, string responser)
         {
-            if(_ItemResponseHandler != null)
-                _ItemResponseHandler(this, index, state, responser);
+            ItemResponseHandler handler = _ItemResponseHandler;
+            if(handler != null)
+                handler(this, index, state, responser);
         }
         public bool Failed()
         {
