@@ -64,7 +64,7 @@ namespace GarreLix.Resources.Schema
                     TreeNode ctn = new TreeNode();
                     // Passing null as the list means nothing is recorded for a path here.
                     nodemarker nm = getMaker(c, null);
-                    NodeStyle ns = new NodeStyle();
+                    NodeStyle ns;
                     // A child whose name getMaker does not recognise gets a null marker, and
                     // calling it throws NullReferenceException.
                     ctn.Text = nm(c, out ns);

@@ -157,7 +157,7 @@ namespace GarreLix.Resources.Schema
                     finally
                     {
                         if (fs != null)
-                            ((IDisposable)fs).Dispose();
+                            fs.Dispose();
                     }
                 }
                 return sl;

@@ -100,7 +100,7 @@ namespace GarreLix.Assemblies
                         List<TypeInfomation> list;
                         if (table.ContainsKey(ns))
                         {
-                            list = (List<TypeInfomation>)table[ns];
+                            list = table[ns];
                         }
                         else
                         {
@@ -133,7 +133,6 @@ namespace GarreLix.Assemblies
                         }
 
                         list.Add(info);
-                        o = null;
                     }
                     
                 }

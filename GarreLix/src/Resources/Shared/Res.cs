@@ -853,7 +853,7 @@ namespace GarreLix.Resources.Shared
 				}
 
 				byte [] buf;
-				if((Transformer as GarreLix.Resources.Encoders.IResTransformer).Decode(AccessKey, RawData, out buf))
+				if(Transformer.Decode(AccessKey, RawData, out buf))
 				{
 					return buf;
 				}
@@ -873,7 +873,7 @@ namespace GarreLix.Resources.Shared
 				byte [] buf;
 				// A failed encode stores null, which also marks the item modified if data was
 				// present.
-				if((Transformer as GarreLix.Resources.Encoders.IResTransformer).Encode(AccessKey, value, out buf))
+				if(Transformer.Encode(AccessKey, value, out buf))
 				{
 					RawData = buf;
 				}
@@ -1013,7 +1013,7 @@ namespace GarreLix.Resources.Shared
 				}
 
 				byte [] buf;
-				if((Transformer as GarreLix.Resources.Encoders.IResTransformer).Decode(AccessKey, RawData, out buf))
+				if(Transformer.Decode(AccessKey, RawData, out buf))
 				{
 					return buf;
 				}
@@ -1031,7 +1031,7 @@ namespace GarreLix.Resources.Shared
 				}
 				
 				byte [] buf;
-				if((Transformer as GarreLix.Resources.Encoders.IResTransformer).Encode(AccessKey, value, out buf))
+				if(Transformer.Encode(AccessKey, value, out buf))
 				{
 					RawData = buf;
 				}
@@ -1247,7 +1247,7 @@ namespace GarreLix.Resources.Shared
 				}
 
 				string rawstr;
-				if((Transformer as GarreLix.Resources.Encoders.IResTransformer).Decode(AccessKey, RawText, out rawstr))
+				if(Transformer.Decode(AccessKey, RawText, out rawstr))
 				{
 					return rawstr;
 				}
@@ -1265,7 +1265,7 @@ namespace GarreLix.Resources.Shared
 				}
 				
 				string encstr;
-				if((Transformer as GarreLix.Resources.Encoders.IResTransformer).Encode(AccessKey, value, out encstr))
+				if(Transformer.Encode(AccessKey, value, out encstr))
 				{
 					RawText = encstr;
 				}
@@ -1473,8 +1473,7 @@ namespace GarreLix.Resources.Shared
 			}
 			else
 			{
-				ResItemIndex resid=null;
-				resid = LocalGetFirst();
+				ResItemIndex resid = LocalGetFirst();
 				nextUnread = resid != null;
 				if(resid == null)
 				{
@@ -1499,8 +1498,7 @@ namespace GarreLix.Resources.Shared
 			}
 			else
 			{
-				ResItemIndex resid=null;
-				resid = LocalGetLast();
+				ResItemIndex resid = LocalGetLast();
 				nextUnread = resid != null;
 				if(resid == null)
 				{

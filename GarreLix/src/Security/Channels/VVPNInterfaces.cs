@@ -122,8 +122,7 @@ namespace GarreLix.Security.Channels
         {
             System.Security.Principal.WindowsIdentity wi = System.Security.Principal.WindowsIdentity.GetCurrent();    
             if (wi.IsAuthenticated) return wi.Name;
-            string ddd = System.Net.Dns.GetHostName();
-            return ddd + @"/Unknown";
+            return System.Net.Dns.GetHostName() + @"/Unknown";
         }
 
 	}
@@ -163,9 +162,7 @@ namespace GarreLix.Security.Channels
         private static void LongPutBuffer(byte[] buf, int start, int size, long val)
         {
             Array.Clear(buf, start, size - start);
-            for (int i = start; i < size; i++)
-                buf[i] = 0;
-            for (int j = 0, i = start; j < 8 && j < size - start; j++)
+            for (int j = 0; j < 8 && j < size - start; j++)
             {
                 buf[start + j] = (byte)(val >> (j * 8));
             }
@@ -178,12 +175,12 @@ namespace GarreLix.Security.Channels
         private static long GetBufferLong(byte[] buf, int start, int size)
         {
             long val = 0;
-            for (int j = 0, i = start; j < 8 && j + start < size; j++)
+            for (int j = 0; j < 8 && j + start < size; j++)
             {
                 long nv = buf[start + j];
                 val += nv << (j * 8);
             }
-            return (long)val;
+            return val;
         }
     }
 }

@@ -24,12 +24,12 @@ namespace GarreLix.Security.DataAccessControl
     {
         public int[] Encrypt(byte[] inbuf, int offset, int size, out byte[] outbuf)
         {
-            outbuf = (byte[])null;
-            return (int[])null;
+            outbuf = null;
+            return null;
         }
         public int Decrypt (int [] index, byte[] inbuf, int offset, int size, out byte[] outbuf)
         {
-            outbuf = (byte[])null;
+            outbuf = null;
             return -1;
         }
     }
@@ -70,7 +70,7 @@ namespace GarreLix.Security.DataAccessControl
         public IVVPNClient User 
         {
             set { }
-            get { return (IVVPNClient)null; }
+            get { return null; }
         }
         public event CertHandler Certificate
         {
@@ -110,19 +110,19 @@ namespace GarreLix.Security.DataAccessControl
         {}
         public void ListTokensXml(string Path, string filter, bool recursive, bool regex, out string XmlList)
         {
-            XmlList = (string)null;    
+            XmlList = null;    
         }
         public void ListTokens(string Path, string filter, bool recursive, bool regex, out string list)
         {
-            list = (string)null;
+            list = null;
         }
         public void ListPeers(string PeerStore, string filter, bool regex, out string list)
         {
-            list = (string)null;
+            list = null;
         }
         public void ListPeersXml(string PeerStore, string filter, bool regex, out string list)
         {
-            list = (string)null;
+            list = null;
         }
         bool AddPeer(string line)
         {
@@ -157,7 +157,7 @@ namespace GarreLix.Security.DataAccessControl
 
         public bool RetrieveSessionCode(ArrayList SeedTokenList, out ArrayList Codes)
         {
-            Codes = (ArrayList)null;
+            Codes = null;
             return false;
         }
 
@@ -254,7 +254,7 @@ namespace GarreLix.Security.DataAccessControl
         }
         public string GetLastErrMsg()
         {
-           return (string)null;
+           return null;
         }
         public void Reset()
         {
@@ -264,8 +264,8 @@ namespace GarreLix.Security.DataAccessControl
         public void LoadPrivateKey(string GID, string LocID, string UserName, string Password,
                                     out string Name, out string Email)
         {
-            Name  = (string)null;
-            Email = (string)null;
+            Name  = null;
+            Email = null;
         }
         public virtual void UserAuthentication(object sender, AuthEventArgs e)
         {}
@@ -306,7 +306,7 @@ namespace GarreLix.Security.DataAccessControl
         }
         public virtual Assembly GetSecuredAssembly (string token, bool InCurrDomain)
         {
-            return (Assembly)null;
+            return null;
         }
         public virtual Assembly GetSecuredAssembly (string token, AppDomain domain)
         {
@@ -324,7 +324,7 @@ namespace GarreLix.Security.DataAccessControl
 
         public Assembly GetSecuredAssembly (string token, AppDomainSetup setup, Evidence evidence, string domainName, out AppDomain domain)
         {
-            domain = (AppDomain)null;
+            domain = null;
             return null;
         }
 
@@ -381,8 +381,7 @@ namespace GarreLix.Security.DataAccessControl
             {
                 // Paths use backslash separators; trailing separators are dropped before
                 // splitting, so "a\b\" and "a\b" give the same result.
-                string truestr = value;
-                string trimed_path = truestr.TrimEnd('\\');
+                string trimed_path = value.TrimEnd('\\');
                 string [] path_elm;
                 int i;
                 string each_elm;
@@ -478,7 +477,7 @@ namespace GarreLix.Security.DataAccessControl
 
         public static string BuildAccessTokenTree (string CurrDir, ArrayList dirs, ArrayList items, out string err )
         {
-            err = (string)null;
+            err = null;
             int i;
             DirItem one_dirtem;
             string path, name, cname, dirname;
@@ -636,8 +635,6 @@ namespace GarreLix.Security.DataAccessControl
                  items.RemoveAt((int)removedItem[j]-offset);
                 offset ++;
             }
-            removedItem.Clear();
-            removedItem = null;
         }
         private static string indent (int lev)
         {
@@ -699,7 +696,7 @@ namespace GarreLix.Security.DataAccessControl
             if (m.Success)
             {
                 GroupCollection gc;
-                string peername, ID, Email;
+                string peername, Email;
                 string GID, idstr;
                 gc = m.Groups;
                 // The name capture is greedy and may keep trailing text, so it is trimmed.
