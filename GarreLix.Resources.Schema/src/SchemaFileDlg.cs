@@ -24,7 +24,7 @@ namespace GarreLix.Resources.Schema
         public string SchemaExt;
         public string StorageType;
 
-        List<string> alist;
+        List<string> schemaFiles;
         Dictionary<string, string> types;
 
         public SchemaFileDlg()
@@ -41,8 +41,8 @@ namespace GarreLix.Resources.Schema
         {
             // Only the file name is checked, so the accepted list is compared by bare name.
             string name = Path.GetFileName(this.FileDlgFileName);
-            // alist is filled by ListFiles at Load; it must be set before the dialog can close.
-            if (!alist.Contains(name))
+            // schemaFiles is filled by ListFiles at Load; it must be set before the dialog can close.
+            if (!schemaFiles.Contains(name))
             {
                 e.Cancel = true;
                 System.Windows.Forms.MessageBox.Show(this.StringRes.GetString("2758d99b-3a57-0e68-0c72-ec3ec1cece70"));
@@ -93,10 +93,10 @@ namespace GarreLix.Resources.Schema
 
         void ListFiles()
         {
-            alist = GetSchemaFiles();
+            schemaFiles = GetSchemaFiles();
             this.FileList.Items.Clear();
             ListViewItem item;
-            foreach (string s in alist)
+            foreach (string s in schemaFiles)
             {
                 item = new ListViewItem(s);
                 this.FileList.Items.Add(item);

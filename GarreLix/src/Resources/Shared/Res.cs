@@ -227,12 +227,12 @@ namespace GarreLix.Code.Globalization
 			set 
 			{
 				folder = value;
-				int dotPos = folder.LastIndexOf('\\');
-				int dotPos2 = folder.LastIndexOf('.');
-				if(dotPos2 > 0 && dotPos < dotPos2)
+				int slashPos = folder.LastIndexOf('\\');
+				int dotPos = folder.LastIndexOf('.');
+				if(dotPos > 0 && slashPos < dotPos)
 				{
 					// A bare file name with no backslash leaves an empty folder.
-					folder = folder.Substring(0, Math.Max(dotPos, 0));
+					folder = folder.Substring(0, Math.Max(slashPos, 0));
 				}
 			}
 		}
@@ -252,8 +252,8 @@ namespace GarreLix.Code.Globalization
 			set 
 			{
 				file = value;
-				int dotPos = file.LastIndexOf('\\');
-				file = file.Substring(dotPos+1);
+				int slashPos = file.LastIndexOf('\\');
+				file = file.Substring(slashPos+1);
 			}
 		}
 
@@ -271,8 +271,8 @@ namespace GarreLix.Code.Globalization
 			set 
 			{
 				userFile = value;
-				int dotPos = userFile.LastIndexOf('\\');
-				userFile = userFile.Substring(dotPos+1);
+				int slashPos = userFile.LastIndexOf('\\');
+				userFile = userFile.Substring(slashPos+1);
 			}
 		}
 
@@ -430,25 +430,25 @@ namespace GarreLix.Resources.Shared
 		/// </summary>
 		public int CompareTo(Object obj)                             
 		{
-			MessageTopic prj = obj as MessageTopic;                  
-			if(this.InMainPath == prj.InMainPath)
+			MessageTopic topic = obj as MessageTopic;                  
+			if(this.InMainPath == topic.InMainPath)
 			{
-				if(this.GroupID != prj.GroupID)
+				if(this.GroupID != topic.GroupID)
 				{
-					if(this.CurrLeafID != prj.CurrLeafID)
+					if(this.CurrLeafID != topic.CurrLeafID)
 					{
-						return (int)(this.CurrLeafID-prj.CurrLeafID);
+						return (int)(this.CurrLeafID-topic.CurrLeafID);
 					}
 					else
 					{
-						return prj.ContextLevel-this.ContextLevel;
+						return topic.ContextLevel-this.ContextLevel;
 					}
 				}
 				else
 				{
-					if(this.Selected == prj.Selected)
+					if(this.Selected == topic.Selected)
 					{
-						return String.Compare(this.Name, prj.Name);
+						return String.Compare(this.Name, topic.Name);
 					}
 
 					if(this.Selected)
@@ -1381,18 +1381,18 @@ namespace GarreLix.Resources.Shared
 		/// The handler field is private, and add/remove are synchronized so subscriptions from
 		/// several threads do not lose each other.
 		/// </summary>
-		ResSetEnforcedHandler d = null;
+		ResSetEnforcedHandler _enforceChanged = null;
 		private bool _enforced;
 		public event ResSetEnforcedHandler EnforceChanged
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)] add
 			{ 
-				d += value; 
+				_enforceChanged += value; 
 			}
 
 			[MethodImpl(MethodImplOptions.Synchronized)] remove
 			{ 
-				d -= value; 
+				_enforceChanged -= value; 
 			}
 		}
 
@@ -1404,7 +1404,7 @@ namespace GarreLix.Resources.Shared
 			set
 			{
 				_enforced = value;
-				if(d != null) d(this, value);
+				if(_enforceChanged != null) _enforceChanged(this, value);
 			}
 			get
 			{

@@ -143,8 +143,8 @@ namespace GarreLix.Security.Channels
             byte[] bTemp = new byte[8];
             LongPutBuffer(bTemp, 0, 8, tick);
 
-            SHA1Managed md5Mgr = new SHA1Managed();
-            byte[] bHash = md5Mgr.ComputeHash(bTemp);
+            SHA1Managed sha1 = new SHA1Managed();
+            byte[] bHash = sha1.ComputeHash(bTemp);
             // Folds the digest onto itself in place. From the midpoint on, each step reads bytes
             // that earlier steps of this loop already changed.
             for (int i = 0; i < bHash.Length; i++)
@@ -745,18 +745,18 @@ namespace GarreLix.Message.Encoders
     public class YEncEncoder : ICryptoTransform
     {
         /// <summary>
-        /// life is the offset added to every byte, death is the extra offset for escaped bytes, and
+        /// offset is added to every byte, escapeOffset is the extra offset for escaped bytes, and
         /// escapeByte is the '=' marker.
         /// </summary>
-        private const byte life = 42;
-        private const byte death = 64;
+        private const byte offset = 42;
+        private const byte escapeOffset = 64;
         private const byte escapeByte = 61;
 
         /// <summary>
         /// NUL, LF, CR and '=' are always escaped. The extra set is checked only for bytes not in
         /// this one.
         /// </summary>
-        private byte[] standardEscapeBytes = new byte[] { 10, 13, 0, 61 };
+        private byte[] standardEscapeBytes = new byte[] { 10, 13, 0, escapeByte };
         private int lineLength;
         private int lineBytes;
         private byte[] additionalEscapeBytes;
@@ -878,7 +878,7 @@ namespace GarreLix.Message.Encoders
         {
             // The addition wraps modulo 256. For example, 214 + 42 gives 0, which is escaped and
             // sent as '=' followed by 64.
-            b += life;
+            b += offset;
             escape = false;
 
             foreach (byte standard in standardEscapeBytes)
@@ -886,7 +886,7 @@ namespace GarreLix.Message.Encoders
                 if (b == standard)
                 {
                     escape = true;
-                    b += 64;
+                    b += escapeOffset;
                     break;
                 }
             }
@@ -896,7 +896,7 @@ namespace GarreLix.Message.Encoders
                 {
                     if (b == additional)
                     {
-                        b += death;
+                        b += escapeOffset;
                         escape = true;
                         break;
                     }
