@@ -23,7 +23,8 @@ namespace GarreLix.VVPNServices
 	public interface IHttpRequestItem {}
 
 	/// <summary>
-	/// Service indexes of the tunnels, as ListVVPNLinks takes them.
+	/// Service indexes of the tunnels, as ListVVPNLinks takes them and TunnelInfo.CurrentAppIndex
+	/// holds them.
 	/// </summary>
 	public class TunnelKind
 	{

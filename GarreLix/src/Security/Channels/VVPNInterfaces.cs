@@ -492,7 +492,7 @@ namespace GarreLix.VVPNServices
         public static bool IsHttpTunnel(TunnelInfo info, out bool Running)
         {
             Running = info.bOutPipeRun && info.bInPipeRun && info.ConnStatus == IPeerConnStatus.SERVING;
-            return info.bIntServRun && info.MasterMode && info.CurrentAppIndex == 1 && info.EntryType == TunnelEntryTypes.P2P;
+            return info.bIntServRun && info.MasterMode && info.CurrentAppIndex == TunnelKind.HTTPTUNNEL && info.EntryType == TunnelEntryTypes.P2P;
         }
     }
 
